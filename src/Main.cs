@@ -1,0 +1,82 @@
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.IO;
+namespace TachoGOST
+{
+    public partial class Main : Form
+    {
+        FileStream dddFile;        
+
+        public byte[] DDDStream;
+        public static DDDType FileType = DDDType.Unknow;
+        
+
+        GOSTFile gf;
+        public Main()
+        {
+            InitializeComponent();
+            readParamFile();
+            backgroundWorkerVerifySign.RunWorkerAsync();
+        }
+
+        private void readParamFile()
+        {
+
+            string ddd = Program.DigitalFilePath;
+            dddFile = new FileStream(ddd, FileMode.Open);
+            DDDStream = new byte[dddFile.Length];
+            dddFile.Read(DDDStream, 0, (int)dddFile.Length);
+            dddFile.Close();
+
+            if (DDDStream[0] == (byte)0 && DDDStream[1] == (byte)2)
+            {
+                FileType = DDDType.DriverCard;
+            }
+            else if (DDDStream[0] == (byte)118 && DDDStream[1] == (byte)129)
+            {
+                FileType = DDDType.VehicleCard;
+            }                                            
+        }
+        string result = string.Empty;
+
+        private void backgroundWorkerVerifySign_DoWork(object sender, DoWorkEventArgs e)
+        {
+            switch (FileType)
+            {
+                case DDDType.DriverCard:
+                    DriverFile df = new DriverFile();
+                    df.VerifyFile(this.progressBarCheckSigns);
+                    result = df.ResultString;
+                    gf = df;
+                    break;
+
+                case DDDType.VehicleCard:
+                    VehicleFile vf = new VehicleFile();
+                    vf.VerifyFile(ref progressBarCheckSigns);
+                    result = vf.ResultString;
+                    gf = vf;
+                    break;
+
+                default:
+                    gf = new GOSTFile();
+                    gf.IsOk = true;
+                    gf.ErrorString = "ERROR:15";
+                    break;
+            } 
+        }
+
+        private void backgroundWorkerVerifySign_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            ResultFile rf = new ResultFile();
+            rf.ResultString = gf.ResultString;
+            rf.BlocksCount = gf.BlocksCount;
+            rf.ErrorString = gf.ErrorString;
+            rf.IsOk = gf.IsOk;
+            rf.SignedBlocksCount = gf.SignedBlocksCount;
+            rf.SignedOkCount = gf.SignedOkCount;
+
+            rf.CreateFileResult();
+            Application.Exit();
+        }
+    }
+}
