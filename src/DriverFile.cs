@@ -33,6 +33,7 @@ namespace TachoGOST
 
             bool fl01 = false;
             bool fl02 = false;
+            IsOk = true;
 
 
             foreach (Block bl in blocks)

@@ -48,7 +48,7 @@ namespace TachoGOST
             #endregion
             #region создание файла о выполнении проверки подписи
             try
-            {res = new FileStream(Program.ResultPath+"\\"+Program.ResultFileName + "OK", FileMode.Create);
+            {res = new FileStream(Program.ResultPath+Program.ResultFileName + "OK", FileMode.Create);
             res.Close(); }
             catch
             { }

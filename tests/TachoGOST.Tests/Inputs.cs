@@ -138,6 +138,7 @@ namespace TachoGOST.Tests
         {
             Start("\"" + Write() + "\"", Path.GetFileName(Dir), "result", "params");
             Assert.True(File.Exists(Path.Combine(Dir, "resultRUN")));
+            Assert.True(File.Exists(Path.Combine(Dir, "resultOK")));
             string result = BlowFish.Decrypt(File.ReadAllBytes(Path.Combine(Dir, "result")));
             return System.Text.RegularExpressions.Regex.Replace(result, ";[^;|]*\\|", "|");
         }

@@ -23,6 +23,20 @@ namespace TachoGOST.Tests
         }
 
         [Fact]
+        public void DriverCardBlocksAreVerified()
+        {
+            AsymmetricCipherKeyPair memberState = Inputs.NewKey();
+            AsymmetricCipherKeyPair card = Inputs.NewKey();
+            Inputs file = new Inputs(0, 2);
+            file.DriverBlock(49664, Inputs.Certificate(memberState));
+            file.DriverBlock(49672, Inputs.Certificate(card));
+            file.DriverBlock(1281, Inputs.Data(100), memberState);
+            file.DriverBlock(1282, Inputs.Data(50), card);
+            file.DriverBlock(1283, Inputs.Data(70), card, true);
+            Assert.Equal("1281;1|1282;1|1283;0|Summary:5;3;2;END_GOSTFILE", file.Verify());
+        }
+
+        [Fact]
         public void VehicleUnitBlocksAreVerified()
         {
             AsymmetricCipherKeyPair key = Inputs.NewKey();
@@ -99,6 +113,7 @@ namespace TachoGOST.Tests
             Assert.Equal(FormBorderStyle.None, window.FormBorderStyle);
             Assert.Equal(3, bar.Maximum);
             Assert.Equal(3, bar.Value);
+            Assert.True(File.Exists(Path.Combine(file.Dir, "resultOK")));
         }
     }
 }
