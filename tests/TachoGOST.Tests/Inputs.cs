@@ -115,15 +115,10 @@ namespace TachoGOST.Tests
             }
         }
 
-        public static byte[] Secret(string text)
-        {
-            return BlowFish.EncryptBlowFish(text);
-        }
-
         public string Write()
         {
             Directory.CreateDirectory(Dir);
-            byte[] secret = Secret(rows.ToString());
+            byte[] secret = BlowFish.EncryptBlowFish(rows.ToString());
             byte[] parameters = new byte[secret.Length * 2];
             secret.CopyTo(parameters, secret.Length);
             File.WriteAllBytes(Path.Combine(Dir, "params"), parameters);

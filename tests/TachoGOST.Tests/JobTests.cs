@@ -72,14 +72,14 @@ namespace TachoGOST.Tests
         public void ParameterRowsAreReadByTheirRules()
         {
             FieldInfo parameters = typeof(ParamFile).Assembly.GetType("TachoGOST.Program").GetField("paramsBytes");
-            parameters.SetValue(null, Inputs.Secret("junk\r\n1281:10:20;\r\n01x1282:99;TIMESTAMPTS\n"
+            parameters.SetValue(null, BlowFish.EncryptBlowFish("junk\r\n1281:10:20;\r\n01x1282:99;TIMESTAMPTS\n"
                 + "1282:30:40;\n01x1281:77;TIMESTAMPTS\nx:1:2;\n01xy:5;TIMESTAMPTS\n1283:abc:5;"));
             List<Block> driver = ParamFile.GetDriverBlocks();
             Assert.Equal(2, driver.Count);
             Assert.Equal(new object[] { 1281, 10, 20, true, 77 }, Describe(driver[0]));
             Assert.Equal(new object[] { 1282, 30, 40, true, 99 }, Describe(driver[1]));
 
-            parameters.SetValue(null, Inputs.Secret("76x30337;2;300;0;TIMESTAMPTS\n76x1;2;3;1\n"
+            parameters.SetValue(null, BlowFish.EncryptBlowFish("76x30337;2;300;0;TIMESTAMPTS\n76x1;2;3;1\n"
                 + "76x2;x;3;1;TIMESTAMPTS\n76x3;4;5;1;TIMESTAMPTS"));
             List<Block> vehicle = ParamFile.GetVehicleBlocks();
             Assert.Equal(2, vehicle.Count);
