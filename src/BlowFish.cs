@@ -13,7 +13,8 @@ namespace TachoGOST
         {     
             string result=string.Empty;
             byte[] Text = System.Text.Encoding.ASCII.GetBytes(text);
-            int blockZize = Text.Length;
+            int blockZize = (Text.Length + 7) / 8 * 8;
+            Array.Resize(ref Text, blockZize);
             byte[] encResult = new byte[blockZize];
             BlowfishNET.BlowfishCBC Text3DES = new BlowfishCBC(Key, 0, 8);
             Text3DES.SetIV(Vec, 0);

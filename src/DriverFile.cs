@@ -61,6 +61,7 @@ namespace TachoGOST
             {
                 ErrorString = "ERROR:20";
                 IsOk = false;
+                dddFile.Close();
                 return;
             }  
 
@@ -82,6 +83,7 @@ namespace TachoGOST
             {
                 ErrorString = "ERROR:25";
                 IsOk = false;
+                dddFile.Close();
                 return;            
             }
 
@@ -119,6 +121,7 @@ namespace TachoGOST
 
             BlocksCount = blocks.Count;
             ResultString = myResults.ToString();
+            dddFile.Close();
         }
         private void SetProgressMax(ProgressBar progress, int value)
         {

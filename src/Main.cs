@@ -28,11 +28,11 @@ namespace TachoGOST
             dddFile.Read(DDDStream, 0, (int)dddFile.Length);
             dddFile.Close();
 
-            if (DDDStream[0] == (byte)0 && DDDStream[1] == (byte)2)
+            if (DDDStream.Length > 1 && DDDStream[0] == (byte)0 && DDDStream[1] == (byte)2)
             {
                 FileType = DDDType.DriverCard;
             }
-            else if (DDDStream[0] == (byte)118 && DDDStream[1] == (byte)129)
+            else if (DDDStream.Length > 1 && DDDStream[0] == (byte)118 && DDDStream[1] == (byte)129)
             {
                 FileType = DDDType.VehicleCard;
             }                                            
@@ -67,6 +67,11 @@ namespace TachoGOST
 
         private void backgroundWorkerVerifySign_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                Application.Exit();
+                return;
+            }
             ResultFile rf = new ResultFile();
             rf.ResultString = gf.ResultString;
             rf.BlocksCount = gf.BlocksCount;

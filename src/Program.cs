@@ -42,7 +42,7 @@ namespace TachoGOST
                     File.Delete(fileName);
 
                     }
-                File.Create(fileName);
+                File.Create(fileName).Close();
                 AreParameters = true;
                 
             }

@@ -16,7 +16,7 @@ namespace TachoGOST
         {
             FileStream res = null;
 
-            if (Program.ResultPath.IndexOf("\\") != (Program.ResultPath.Length - 1))
+            if (Program.ResultPath.LastIndexOf("\\") != (Program.ResultPath.Length - 1))
             { Program.ResultPath += "\\"; }
             #region резуальтат проверки первого файла
             try
@@ -44,7 +44,10 @@ namespace TachoGOST
                 res.Close();
             }
             catch
-            { }
+            {
+                if (res != null) res.Close();
+                return;
+            }
             #endregion
             #region создание файла о выполнении проверки подписи
             try

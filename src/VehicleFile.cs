@@ -62,6 +62,7 @@ namespace TachoGOST
             {
                 ErrorString = "ERROR:20";
                 IsOk = false;
+                dddFile.Close();
                 return;
             }
 
@@ -82,6 +83,7 @@ namespace TachoGOST
             {
                 ErrorString = "ERROR:25";
                 IsOk = false;
+                dddFile.Close();
                 return;
             }
 
@@ -149,6 +151,7 @@ namespace TachoGOST
 
             BlocksCount = blocks.Count;
             ResultString = myResults.ToString();
+            dddFile.Close();
         }
         private void SetProgressMax(ProgressBar progress, int value)
         {

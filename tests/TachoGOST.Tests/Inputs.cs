@@ -127,14 +127,21 @@ namespace TachoGOST.Tests
             return path;
         }
 
-        // Runs the program on the file, with the result folder named from the temporary folder,
-        // and gives the decrypted result, each block's time left out.
-        public string Verify()
+        // Runs the program on the file, with the result folder named from the temporary folder.
+        public void Run()
         {
             Start("\"" + Write() + "\"", Path.GetFileName(Dir), "result", "params");
             Assert.True(File.Exists(Path.Combine(Dir, "resultRUN")));
+        }
+
+        // Runs the program and gives the result as plain Blowfish CBC decrypts it, each block's time left out.
+        public string Verify()
+        {
+            Run();
             Assert.True(File.Exists(Path.Combine(Dir, "resultOK")));
-            string result = BlowFish.Decrypt(File.ReadAllBytes(Path.Combine(Dir, "result")));
+            IBufferedCipher cipher = CipherUtilities.GetCipher("Blowfish/CBC/NoPadding");
+            cipher.Init(false, new ParametersWithIV(new KeyParameter(new byte[8]), new byte[8]));
+            string result = Encoding.ASCII.GetString(cipher.DoFinal(File.ReadAllBytes(Path.Combine(Dir, "result")))).TrimEnd('\0');
             return System.Text.RegularExpressions.Regex.Replace(result, ";[^;|]*\\|", "|");
         }
 

@@ -54,6 +54,11 @@ namespace TachoGOST.Tests
             Inputs file = new Inputs(1, 1);
             file.Row("1281:2:10;");
             Assert.Equal("Summary:0;0;0;END_GOSTFILE", file.Verify());
+
+            Inputs blocked = new Inputs(1, 1);
+            Directory.CreateDirectory(Path.Combine(blocked.Dir, "result"));
+            blocked.Run();
+            Assert.False(File.Exists(Path.Combine(blocked.Dir, "resultOK")));
         }
 
         [Fact]
