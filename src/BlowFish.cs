@@ -11,27 +11,24 @@ namespace TachoGOST
     { 
         public static byte[] Encrypt(string text)
         {     
-            string result=string.Empty;
             byte[] Text = System.Text.Encoding.ASCII.GetBytes(text);
             int blockZize = (Text.Length + 7) / 8 * 8;
             Array.Resize(ref Text, blockZize);
             byte[] encResult = new byte[blockZize];
-            BlowfishNET.BlowfishCBC Text3DES = new BlowfishCBC(Key, 0, 8);
-            Text3DES.SetIV(Vec, 0);
-            Text3DES.Encrypt(Text, 0, encResult, 0, blockZize);
+            BlowfishCBC blowfish = new BlowfishCBC(Key, 0, 8);
+            blowfish.SetIV(Vec, 0);
+            blowfish.Encrypt(Text, 0, encResult, 0, blockZize);
             return encResult;
         }
        
         public static string Decrypt(byte[] data)
         { 
-            string result = string.Empty;
             int blockZize = data.Length;
             byte[] decData = new byte[blockZize];
-            BlowfishNET.BlowfishCBC Text3DES = new BlowfishCBC(Key, 0, 8);
-            Text3DES.SetIV(Vec, 0);
-            Text3DES.Decrypt(data, 0, decData, 0, blockZize);
-            result = System.Text.Encoding.ASCII.GetString(decData,0,blockZize);          
-            return result;         
+            BlowfishCBC blowfish = new BlowfishCBC(Key, 0, 8);
+            blowfish.SetIV(Vec, 0);
+            blowfish.Decrypt(data, 0, decData, 0, blockZize);
+            return System.Text.Encoding.ASCII.GetString(decData,0,blockZize);
         }
 
         public static byte[] EncryptBlowFish(string content)
