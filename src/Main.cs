@@ -7,7 +7,7 @@ namespace TachoGOST
     {
         FileStream dddFile;        
 
-        public byte[] DDDStream;
+        public byte[] DDDBytes;
         public static DDDType FileType = DDDType.Unknow;
         
 
@@ -15,24 +15,23 @@ namespace TachoGOST
         public Main()
         {
             InitializeComponent();
-            readParamFile();
+            readDigitalFile();
             backgroundWorkerVerifySign.RunWorkerAsync();
         }
 
-        private void readParamFile()
+        private void readDigitalFile()
         {
 
-            string ddd = Program.DigitalFilePath;
-            dddFile = new FileStream(ddd, FileMode.Open);
-            DDDStream = new byte[dddFile.Length];
-            dddFile.Read(DDDStream, 0, (int)dddFile.Length);
+            dddFile = new FileStream(Program.DigitalFilePath, FileMode.Open);
+            DDDBytes = new byte[dddFile.Length];
+            dddFile.Read(DDDBytes, 0, (int)dddFile.Length);
             dddFile.Close();
 
-            if (DDDStream.Length > 1 && DDDStream[0] == (byte)0 && DDDStream[1] == (byte)2)
+            if (DDDBytes.Length > 1 && DDDBytes[0] == 0 && DDDBytes[1] == 2)
             {
                 FileType = DDDType.DriverCard;
             }
-            else if (DDDStream.Length > 1 && DDDStream[0] == (byte)118 && DDDStream[1] == (byte)129)
+            else if (DDDBytes.Length > 1 && DDDBytes[0] == 118 && DDDBytes[1] == 129)
             {
                 FileType = DDDType.VehicleCard;
             }                                            
