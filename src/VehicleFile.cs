@@ -32,8 +32,8 @@ namespace TachoGOST
 
             byte[] MSCertificate = null, domesticCertificate = null;
 
-            bool fl01 = false;
-            bool fl02 = false;
+            bool msCertificateRead = false;
+            bool domesticCertificateRead = false;
             IsOk = true;
 
 
@@ -44,7 +44,7 @@ namespace TachoGOST
                     MSCertificate = new byte[bl.Lenght];
                     dddFile.Position = bl.Position;
                     dddFile.Read(MSCertificate, 0, bl.Lenght);
-                    fl01 = true;
+                    msCertificateRead = true;
                 }
 
                 if (bl.ID == 30337)
@@ -52,10 +52,10 @@ namespace TachoGOST
                     domesticCertificate = new byte[bl.Lenght];
                     dddFile.Position = bl.Position;
                     dddFile.Read(domesticCertificate, 0, bl.Lenght);
-                    fl02 = true;
+                    domesticCertificateRead = true;
                 }
 
-                if (fl01 && fl02) break;
+                if (msCertificateRead && domesticCertificateRead) break;
             }
 
             if (MSCertificate == null && domesticCertificate == null)
