@@ -51,7 +51,7 @@ namespace TachoGOST
 
                 case DDDType.VehicleCard:
                     VehicleFile vf = new VehicleFile();
-                    vf.VerifyFile(ref progressBarCheckSigns);
+                    vf.VerifyFile(progressBarCheckSigns);
                     result = vf.ResultString;
                     gf = vf;
                     break;

@@ -24,7 +24,7 @@ namespace TachoGOST
         private delegate void ProgressBarSetMax(ProgressBar progres, int value);
         private delegate void ProgressBarSetValue(ProgressBar progres, int value);
 
-        public void VerifyFile(ref ProgressBar progressBar)
+        public void VerifyFile(ProgressBar progressBar)
         {
             ResultString = string.Empty;
             List<Block> blocks = ParamFile.GetVehicleBlocks();
@@ -109,7 +109,7 @@ namespace TachoGOST
                     byte[] reserve = new byte[8];
                     byte[] empty2 = new byte[16];
                     
-                    int leader = 32 + 6 + 8 + 8 + 16;
+                    int leader = data3411.Length + hash.Length + notUsed.Length + reserve.Length + empty2.Length;
 
                     byte[] dataSign = new byte[leader];
                     byte[] dataSign2 = new byte[128];
@@ -120,7 +120,6 @@ namespace TachoGOST
                     int offest = 0;
                     Array.Copy(data3411, 0, dataSign, 0, data3411.Length);
 
-                    offest = 0;
                     Array.Copy(dataSign2, offest, dataSign, offest + data3411.Length, hash.Length);
                     offest += hash.Length;
 
