@@ -128,7 +128,7 @@ namespace TachoGOST
                         if (!Int32.TryParse(blockIsVerifyStr, out blockIsVerify)) { continue; }
                         Block b = new Block();
                         b.ID = blockID;
-                        b.IsSignature = blockIsVerify == 1 ? true : false;
+                        b.IsSignature = blockIsVerify == 1;
                         b.Lenght = blockLenght;
                         b.Position = blockPossition;
                         blocks.Add(b);
