@@ -27,11 +27,12 @@ namespace TachoGOST
             dddFile.Read(DDDBytes, 0, (int)dddFile.Length);
             dddFile.Close();
 
-            if (DDDBytes.Length > 1 && DDDBytes[0] == 0 && DDDBytes[1] == 2)
+            if (DDDBytes.Length < 2) return;
+            if (DDDBytes[0] == 0 && DDDBytes[1] == 2)
             {
                 FileType = DDDType.DriverCard;
             }
-            else if (DDDBytes.Length > 1 && DDDBytes[0] == 118 && DDDBytes[1] == 129)
+            else if (DDDBytes[0] == 118 && DDDBytes[1] == 129)
             {
                 FileType = DDDType.VehicleCard;
             }                                            
